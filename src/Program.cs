@@ -1,15 +1,67 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Windows.Forms;
 
 namespace MBTilesMaker;
+
+internal static class Program
+{
+    [STAThread]
+    private static void Main()
+    {
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+
+        string globalMapperPath = ConfigurationManager.AppSettings["GlobalMapperPath"];
+        bool isRegistered = CheckRegistration(ConfigurationManager.AppSettings["RegistrationUrl"], out bool showInternetWarning);
+        using (WelcomeForm welcome = new(isRegistered, showInternetWarning))
+        {
+            welcome.ShowDialog();
+        }
+
+        Application.Run(new MainForm(globalMapperPath, isRegistered, showInternetWarning));
+    }
+
+    internal static bool CheckRegistration(string registrationUrl, out bool showInternetWarning)
+    {
+        showInternetWarning = false;
+        try
+        {
+            using WebClient client = new();
+            return client.DownloadString(registrationUrl + "?id=" + Uri.EscapeDataString(Environment.MachineName)) == "REGISTERED";
+        }
+        catch (WebException)
+        {
+            showInternetWarning = true;
+            return false;
+        }
+    }
+
+    internal static Icon CreateApplicationIcon()
+    {
+        Bitmap bitmap = new(32, 32);
+        using (Graphics g = Graphics.FromImage(bitmap))
+        {
+            g.SmoothingMode = SmoothingMode.AntiAlias;
+            using SolidBrush brand = new(MainForm.BrandColor);
+            g.FillEllipse(brand, 1, 1, 30, 30);
+            using Pen line = new(Color.White, 2F);
+            g.DrawEllipse(line, 9, 9, 14, 14);
+            g.DrawLine(line, 5, 23, 27, 9);
+        }
+
+        return Icon.FromHandle(bitmap.GetHicon());
+    }
+}
 
 internal sealed class MainForm : Form
 {
@@ -52,7 +104,7 @@ internal sealed class MainForm : Form
         Controls.Add(root);
     }
 
-    private Control CreateHeader()
+    internal static Control CreateHeader()
     {
         Panel header = new()
         {
@@ -417,7 +469,7 @@ internal sealed class MainForm : Form
         foreach (string shapeFile in shpFiles)
         {
             string mapName = Path.GetFileNameWithoutExtension(shapeFile);
-            string outputName = mapName.Length > 11 ? mapName[^11..] : mapName;
+            string outputName = mapName.Length > 11 ? mapName.Substring(mapName.Length - 11) : mapName;
             script.Append("EXPORT_WEB FILENAME=").Append(QuoteScriptValue(Path.Combine(outputPathWithSeparator, outputName + ".MBTILES")))
                 .Append(" TILE_PATH=\"C:\\DRAFT\\\" TYPE=\"MBTILES\"")
                 .Append(" MAX_ZOOM_LEVEL=").Append(maxZoom.ToString(CultureInfo.InvariantCulture))
@@ -431,7 +483,7 @@ internal sealed class MainForm : Form
         return script.ToString();
     }
 
-    private static string QuoteScriptValue(string value) => "\"" + value.Replace("\"", "\"\"", StringComparison.Ordinal) + "\"";
+    private static string QuoteScriptValue(string value) => "\"" + value.Replace("\"", "\"\"") + "\"";
 
     private void StartGlobalMapper(string scriptPath)
     {
@@ -457,11 +509,11 @@ internal sealed class MainForm : Form
     private readonly TextBox _level = new();
     private readonly Button _runButton = new();
 
-    private static readonly Color WindowColor = Color.FromArgb(242, 246, 252);
-    private static readonly Color BrandColor = Color.FromArgb(31, 82, 143);
+    internal static readonly Color WindowColor = Color.FromArgb(242, 246, 252);
+    internal static readonly Color BrandColor = Color.FromArgb(31, 82, 143);
     private static readonly Color CardColor = Color.White;
     private static readonly Color InputColor = Color.FromArgb(249, 251, 255);
-    private static readonly Color AccentColor = Color.FromArgb(35, 112, 214);
-    private static readonly Color PrimaryTextColor = Color.FromArgb(35, 48, 67);
+    internal static readonly Color AccentColor = Color.FromArgb(35, 112, 214);
+    internal static readonly Color PrimaryTextColor = Color.FromArgb(35, 48, 67);
     private static readonly Color SecondaryTextColor = Color.FromArgb(103, 120, 143);
 }
