@@ -57,7 +57,8 @@ public sealed class MainFormTests : IDisposable
     public void PickRaster_PutsChosenFileInField()
     {
         using MainForm form = ShowFilled([]);
-        string raster = Path.Combine(_root, "peta.tif");
+        string raster = Path.Combine(_root, "pilihan.ecw");
+        File.WriteAllText(raster, string.Empty);
         Ui.WithDialogs(() => Ui.Click(form, "Pilih...", 0), dialog =>
         {
             ComboBox[] boxes = Ui.All<ComboBox>(dialog).ToArray();
