@@ -18,7 +18,7 @@ public class StartTests
             form =>
             {
                 main = form;
-                Assert.NotNull(form.Icon);
+                Assert.Equal(MainForm.BrandColor.ToArgb(), form.Icon.ToBitmap().GetPixel(16, 3).ToArgb());
                 form.Close();
             });
 
