@@ -46,7 +46,7 @@ public sealed class MainFormTests : IDisposable
     {
         int logLines = File.Exists(_globalMapperLog) ? File.ReadAllLines(_globalMapperLog).Length : 0;
         Ui.WithDialogs(() => Ui.Click(form, "RUN"), Ui.Accept(_shown));
-        Application.DoEvents();
+        Application.DoEvents(); // takes the quit that RUN's Application.Exit posted, so the next dialog is not closed by it
         string? scriptPath = Ui.WaitForLine(_globalMapperLog, logLines);
         Assert.NotNull(scriptPath);
         Assert.Equal(_documents, Path.GetDirectoryName(scriptPath));
